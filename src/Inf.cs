@@ -77,6 +77,20 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
             get { return _versionSection["ExtensionId"]; }
         }
 
+        public IEnumerable<CatalogFile> CatalogFiles
+        {
+            get
+            {
+                // CatalogFile names the catalog of every system, CatalogFile.<decoration> the
+                // catalog of the systems that the decoration names.
+                return _versionSection
+                    .Select(d => new { Directive = d, KeyParts = (d.OriginalKey ?? String.Empty).Split(new[] { '.' }, 2) })
+                    .Where(d => d.KeyParts[0].Equals("CatalogFile", StringComparison.OrdinalIgnoreCase))
+                    .Select(d => new CatalogFile { FileName = d.Directive.Value, OsDecoration = d.KeyParts.Length > 1 ? d.KeyParts[1] : String.Empty })
+                    .ToArray();
+            }
+        }
+
         public IEnumerable<ManufacturerIdentifier> ManufacturerIdentifiers { get; private set; }
 
         public List<ModelsSection> ModelsSections { get; private set; }
@@ -284,7 +298,7 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
                         Name = s.GetAttribute("name"),
                         Items = s.SelectNodes("item").Cast<XmlElement>().Select(i => new
                         {
-                            Key = i.GetAttribute("key"),
+                            Key = i.HasAttribute("key") ? i.GetAttribute("key") : null,
                             Fields = i.SelectNodes("field").Cast<XmlElement>().Select(f => f.InnerText).ToArray()
                         }).ToArray()
                     })
