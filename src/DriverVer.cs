@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
@@ -10,8 +11,9 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
 
         internal DriverVer(GenericDirective directive)
         {
-            // An unparsable date leaves Date as DateTime.MinValue.
-            DateTime.TryParse(directive.Values.FirstOrDefault(), out _date);
+            // The date is month/day/year whatever the current culture; an unparsable date leaves
+            // Date as DateTime.MinValue.
+            DateTime.TryParse(directive.Values.FirstOrDefault(), CultureInfo.InvariantCulture, DateTimeStyles.None, out _date);
 
             var dv = directive.Values.Skip(1).FirstOrDefault();
 

@@ -178,9 +178,8 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
 
             if (match.Success && Strings.ContainsKey(match.Groups["variable"].Value))
             {
-                // Result substitutes the string's value into the matched text; a literal "$" in
-                // that value is read as a substitution token.
-                var resolvedString = match.Result(Strings[match.Groups["variable"].Value]);
+                // The string's value replaces the matched variable; the text around it stays.
+                var resolvedString = @string.Remove(match.Index, match.Length).Insert(match.Index, Strings[match.Groups["variable"].Value]);
 
                 ResolvedStrings.Add(@string, resolvedString);
                 @string = resolvedString;

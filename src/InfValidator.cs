@@ -21,7 +21,7 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
             // An empty or whitespace-only directory is rejected the same way as null.
             if (String.IsNullOrWhiteSpace(directory)) { throw new ArgumentNullException("directory"); }
 
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {

@@ -463,6 +463,11 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
                     _openElements.Push(isolatedXmlNode);
                 }
             }
+            else if (isolatedXmlNode.NodeType == XmlNodeType.EndElement)
+            {
+                // An end tag from the subclass closes the innermost open element.
+                _openElements.Pop();
+            }
 
             if (isolatedXmlNode != null)
             {

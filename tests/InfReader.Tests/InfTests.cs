@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -143,6 +144,18 @@ Again = z
             Assert.Equal("{11111111-2222-3333-4444-555555555555}", inf.ExtensionId);
             Assert.Equal(new DateTime(2024, 1, 2), inf.DriverVer.Date);
             Assert.Equal(new Version(1, 2, 3, 4), inf.DriverVer.Version);
+
+            // The date stays month/day/year on a day-first culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                Assert.Equal(new DateTime(2024, 1, 2), Inf.Load(WriteInf(SampleInf)).DriverVer.Date);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -161,6 +174,10 @@ Again = z
 
             inf.SelectedCulture = "0409";
             Assert.Equal("", inf.SelectedCulture);
+
+            // Text around the variable stays, and a "$" in its value is kept as written.
+            inf = Inf.Load(WriteInf("[Version]\nDriverVer = 01/02/2024,1.0\n[Strings]\nMfg = \"US$1 Co\"\n"));
+            Assert.Equal("by US$1 Co", inf.ResolveString("by %Mfg%"));
         }
 
         [Fact]
