@@ -17,7 +17,7 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
         /// Orders sections by the number of name parts, so sections with fewer decorations come
         /// first after sorting.
         /// </summary>
-        internal static Comparison<GenericSection> SectionNameLengthComparison = (section, genericSection) => section.NameParts.Length.CompareTo(genericSection.NameParts.Length);
+        internal static Comparison<GenericSection> SectionNameLengthComparison = (section, otherSection) => section.NameParts.Length.CompareTo(otherSection.NameParts.Length);
 
         private readonly GenericSection _manufacturerSection;
         private Dictionary<string, Dictionary<string, string>> _localizedStrings;
@@ -44,7 +44,7 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
 
             _manufacturerSection = this.FirstOrDefault(s => s.Name.Equals("manufacturer", StringComparison.OrdinalIgnoreCase));
             ManufacturerIdentifiers = _manufacturerSection != null
-                                          ? (IEnumerable<ManufacturerIdentifier>)_manufacturerSection.Select(d => new ManufacturerIdentifier(d)).ToArray()
+                                          ? _manufacturerSection.Select(d => new ManufacturerIdentifier(d)).ToArray()
                                           : new List<ManufacturerIdentifier>();
 
             LoadModelsSections();
@@ -113,14 +113,12 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
                 // Only the first manufacturer is used; model names that have no matching section
                 // are skipped.
                 var mi = ManufacturerIdentifiers.First();
-                var modelsSectionNameArray = mi.ModelsSectionNames.ToArray();
-                var modelsGenericSections = modelsSectionNameArray
+                var modelsGenericSections = mi.ModelsSectionNames
                     .Select(GetSection).Where(d => d != null);
 
                 foreach (var genericSection in modelsGenericSections)
                 {
-                    var ms = new ModelsSection(mi, genericSection);
-                    ModelsSections.Add(ms);
+                    ModelsSections.Add(new ModelsSection(mi, genericSection));
                 }
             }
         }
