@@ -18,7 +18,7 @@ namespace Microsoft.UniversalStore.HardwareWorkflow.InfReader
             // Falls back from the architecture-decorated install section to ".nt" and then to the
             // plain name; when none exists, InstallSection stays null.
             var installSection = _directive.Section.Inf.GetSection(InstallSectionName + "." + architecture)
-                              ?? _directive.Section.Inf.GetSection(InstallSectionName + "." + "nt")
+                              ?? _directive.Section.Inf.GetSection(InstallSectionName + ".nt")
                               ?? _directive.Section.Inf.GetSection(InstallSectionName);
 
             if (installSection != null)
